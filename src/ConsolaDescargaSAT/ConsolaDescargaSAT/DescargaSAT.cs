@@ -21,7 +21,7 @@ namespace VelleLio.DescargaSAT
                 String url = Environment.GetEnvironmentVariable("DESCARGASAT_URL") ?? "https://cfdidescargamasivasolicitud.clouda.sat.gob.mx/";
                 String consulta = String.Join("&", Uri.EscapeDataString(Convert.ToBase64String(File.ReadAllBytes(rutaCer))), fecha, Uri.EscapeDataString(Convert.ToBase64String(firma)), rfc, tipo, estado, tipoComprobante, complemento, rfcTercero, fechaInicial, fechaFinal);
                 //El SAT responde con un zip de los xml.
-                ZipFile.ExtractToDirectory(new HttpClient().GetStreamAsync(url + "?" + consulta).Result, rutaDescarga);
+                ZipFile.ExtractToDirectory(new HttpClient().GetStreamAsync(url + "?" + consulta).Result, rutaDescarga, true);
                 return "";
             }
             catch (Exception ex)

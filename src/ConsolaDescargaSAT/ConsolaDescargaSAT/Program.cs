@@ -24,6 +24,7 @@ namespace ConsolaDescargaSAT
             {
                 if (Directory.Exists(rutaDesc)) Directory.Delete(rutaDesc, true);
             }
+            descargando = true;
             Timer tmr = null;
             tmr = new Timer(_ =>
             {
@@ -49,7 +50,6 @@ namespace ConsolaDescargaSAT
                 }
             }, null, 0, 1000);
 
-            descargando = true;
             String errores = d.SolicitarDescargaMasivaSAT(args[0], args[1], args[2], args[3],
                 Int32.Parse(args[4]), 0, 0, 0, args[5], args[6], args[7], args[8]);
             if (!String.IsNullOrEmpty(errores))
