@@ -13,7 +13,7 @@ class Sat(BaseHTTPRequestHandler):
                 raiz = ET.parse(ruta).getroot()
                 emisor, receptor = raiz.find('{*}Emisor').get('Rfc'), raiz.find('{*}Receptor').get('Rfc')
                 propio, otro = (emisor, receptor) if v[4] == '1' else (receptor, emisor)
-                if (raiz.tag.endswith('Comprobante') and v[9] <= raiz.get('Fecha')[:10] <= v[10]
+                if (v[9] <= raiz.get('Fecha')[:10] <= v[10]
                         and propio == v[3] and v[8] in ('', otro)):
                     z.write(ruta, n)
         self.send_response(200)
