@@ -56,12 +56,12 @@ namespace ConsolaDescargaSAT
             {
                 if (Directory.Exists(rutaDesc))
                 {
-                    System.IO.File.WriteAllText(Path.Combine(rutaDesc, "errores.txt"), errores, Encoding.Unicode);
+                    File.WriteAllText(Path.Combine(rutaDesc, "errores.txt"), errores, Encoding.Unicode);
                 }
                 else
                 {
                     Directory.CreateDirectory(rutaDesc);
-                    System.IO.File.WriteAllText(Path.Combine(rutaDesc, "errores.txt"), errores, Encoding.Unicode);
+                    File.WriteAllText(Path.Combine(rutaDesc, "errores.txt"), errores, Encoding.Unicode);
                 }
             }
             descargando = false;
